@@ -309,9 +309,8 @@ namespace GARNEBEX.Network
 				int rCount = 0;
 				string sMsg = "";
 				FileStream saveFile = new FileStream (sFileDest, FileMode.Create);
-				// The loop runs only while the control socket has data within 1 ms, and each pass
-				// reads from the data socket.
-				while (sock.Poll (1000, SelectMode.SelectRead))
+				// The data connection is read until the server closes it.
+				do
 				{
 					receiveData = new byte[1024];
 					ret = tcpReceiver.Receive (receiveData, receiveData.Length, 0);
@@ -319,6 +318,7 @@ namespace GARNEBEX.Network
 					sMsg += ASCIIEncoding.ASCII.GetString (receiveData, 0, ret);
 					saveFile.Write (receiveData, 0, ret); 
 				} 
+				while (ret > 0);
 				saveFile.Close();
 				stcd.servercode = ftpreply.code;
 				stcd.servermessage = ftpreply.message;
@@ -450,7 +450,9 @@ namespace GARNEBEX.Network
 			{
 				switch (cmd)
 				{
+					case (eFTP_COMMANDS._ls):
 					case (eFTP_COMMANDS._list):
+					case (eFTP_COMMANDS._dir):
 						stcd.servermessage = List();
 						break;
 
@@ -462,6 +464,7 @@ namespace GARNEBEX.Network
 						ReceiveFile (sarg.Split('§')[1]);
 						break;
 
+					case (eFTP_COMMANDS._put):
 					case (eFTP_COMMANDS._stor):
 						stcd = FTPCommandList.FTPcommand (cmd,sarg.Split('§')[1]);
 						SendFile (sarg.Split('§')[0]);
@@ -657,12 +660,12 @@ namespace GARNEBEX.Network
 
 				_t.exraRun = true;
 			}
+			_t.reply = ftpServerMessage;
 			if (_t.exraRun)
 			{
 				_t.tmr.Dispose();
 				_t.tmr = null;
 			}
-			_t.reply = ftpServerMessage;
 		}
 
 		private bool evalRetCode (int codereceived)
