@@ -21,13 +21,11 @@ namespace GARNEBEX.Network
 			string[] arrLines = syst.Split('\n');
 			for (int i = 0; i < arrLines.Length; i++)
 			{
-				// Every line must be at least three characters long, or Substring throws,
-				// including an empty line after a trailing newline.
-				if( arrLines[i].Substring(0,3) == "215" )
+				if( arrLines[i].StartsWith("215") )
 				{
 					// Only the four characters after "215 " are kept, so "215 UNIX Type: L8" gives
-					// "UNIX"; a trimmed 215 line shorter than eight characters throws.
-					strOS = arrLines[i].Trim().Substring(4,4);
+					// "UNIX"; a shorter line is padded first.
+					strOS = arrLines[i].Trim().PadRight(8).Substring(4,4);
 					break;
 				}
 			}

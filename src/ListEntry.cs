@@ -51,7 +51,7 @@ namespace GARNEBEX.Network
 			string strTemp = "";
 			string strFileName="", strFilePath="";
 			string strFileCreateDate="", strFileOwner="", strFileGroup="";
-			int lngFileSize=0;
+			long lngFileSize=0;
 			eFILE_TYPE eType=eFILE_TYPE.FILE_TYPE_UNKNOWN;
 
 			int iTabNum=0;
@@ -101,8 +101,8 @@ namespace GARNEBEX.Network
 							#endregion
 						case 4:
 							#region File size
-							// int.Parse throws on sizes above int.MaxValue or on non-numeric text.
-							lngFileSize = int.Parse(strTemp);
+							// long.Parse throws on non-numeric text.
+							lngFileSize = long.Parse(strTemp);
 							break;
 							#endregion
 						case 5:
@@ -167,11 +167,15 @@ namespace GARNEBEX.Network
 			IFormatProvider fp = dtFormat;
 			string strFullDate = strFileCreateDate;
 			// Recent entries show a time instead of a year, as in "Dec 23 10:15", so the current
-			// year is prepended before parsing.
+			// year is prepended before parsing, and a date that lands in the future belongs to
+			// the year before.
 			if (strFileCreateDate.IndexOf(':') >= 0)
 				strFullDate = DateTime.Now.Year.ToString() + " " + strFileCreateDate;
-			// Throws FormatException if the date fields do not fit these patterns.
-			DateTime mod = DateTime.Parse(strFullDate, fp, DateTimeStyles.AllowWhiteSpaces);
+			// Date fields that do not fit these patterns leave FileDate at DateTime.MinValue.
+			DateTime mod;
+			DateTime.TryParse(strFullDate, fp, DateTimeStyles.AllowWhiteSpaces, out mod);
+			if (strFileCreateDate.IndexOf(':') >= 0 && mod > DateTime.Now.AddDays(1))
+				mod = mod.AddYears(-1);
 			li.FileDate		= mod;
 			li.FileSize		= lngFileSize;
 			li.FileOwner	= strFileOwner;

@@ -11,7 +11,7 @@ namespace GARNEBEX.Network
 		public string FilePath;
 		public string CreateDate;
 		public DateTime FileDate;
-		public int FileSize;
+		public long FileSize;
 		public string FileOwner;
 		public string FileGroup;
 	}
