@@ -29,10 +29,8 @@ namespace GARNEBEX.Network
 			else
 				m_iErrorCode = code;
 			m_sMsg = message;
+			// This overload logs the error; the exception then reaches the caller as thrown.
 			WriteLog (code, message, source);
-			// This overload logs and then aborts the current thread, so callers never get this
-			// exception back.
-			Thread.CurrentThread.Abort();
 		}
 
 		public static void WriteLog (int code, string message, string source)
@@ -77,6 +75,7 @@ namespace GARNEBEX.Network
 		public int timeOut = 30;
 		public int timerInt = 1000;
 		public FTPClientSocket.serverMessage reply;
+		public Socket sock;
 		public bool exraRun = false;
 	}
 
@@ -98,9 +97,9 @@ namespace GARNEBEX.Network
 		private FTPServer server;
 		private stFTP_COMMAND_DEFINITION stcd;
 		/// <summary>
-		/// One static control socket is shared by every instance and by the static timer callback.
+		/// Each instance has its own control socket, which getReply hands to the static timer callback.
 		/// </summary>
-		private static Socket sock = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+		private Socket sock = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		private System.Threading.TimerCallback timerDelegate = new System.Threading.TimerCallback (receiveServerReply);
 
 		public FTPClientSocket (string sHost, string sUser, string sPassword, int iPort)
@@ -264,7 +263,7 @@ namespace GARNEBEX.Network
 				oFS.Close();
 				tcpSender.Close();
 					// 226 Transfer complete
-				getReply();
+				ftpreply = getReply();
 				stcd.servercode = ftpreply.code;
 				stcd.servermessage = ftpreply.message;
 			}
@@ -315,11 +314,14 @@ namespace GARNEBEX.Network
 					receiveData = new byte[1024];
 					ret = tcpReceiver.Receive (receiveData, receiveData.Length, 0);
 					rCount += ret;
-					sMsg += ASCIIEncoding.ASCII.GetString (receiveData, 0, ret);
 					saveFile.Write (receiveData, 0, ret); 
 				} 
 				while (ret > 0);
 				saveFile.Close();
+				tcpReceiver.Close();
+				// The completion reply (226) may have come with the opening one; else it is read now.
+				if (ftpreply.fullmessage.TrimEnd().IndexOf ("\r\n") == -1)
+					getReply();
 				stcd.servercode = ftpreply.code;
 				stcd.servermessage = ftpreply.message;
 
@@ -415,13 +417,16 @@ namespace GARNEBEX.Network
 		}
 
 		/// <summary>
-		/// Empties a remote folder depth first, then goes up one level and removes it; a failed RMD
-		/// starts the whole pass again.
+		/// Empties a remote folder depth first, then goes up one level and removes it; an RMD
+		/// refused with a transient (4xx) reply starts the whole pass again. A folder that cannot
+		/// be entered is left alone, so the current one is not emptied in its place.
 		/// </summary>
 		public void DeleteDirectory (string sRemoteDirectory)
 		{
 			ListEntry rItems = null;
 			SetCurrentDirectory (sRemoteDirectory);
+			if (!evalRetCode (stcd.servercode))
+				return;
 			
 			FTPExecute (eFTP_COMMANDS._list, "");
 			if (stcd.servermessage != "")
@@ -439,7 +444,7 @@ namespace GARNEBEX.Network
 
 			FTPExecute (eFTP_COMMANDS._cdup, "");
 			FTPExecute (eFTP_COMMANDS._rmd, sRemoteDirectory);
-			if (!evalRetCode (stcd.servercode))
+			if (!evalRetCode (stcd.servercode) && stcd.servercode / 100 == 4)
 				DeleteDirectory (sRemoteDirectory);
 		}
 
@@ -498,14 +503,24 @@ namespace GARNEBEX.Network
 					// 150 Opening Ascii Mode
 				if (!evalRetCode (ftpreply.code))
 					throw new FTPClientException (ftpreply.code, ftpreply.message);
+				string sOpening = ftpreply.fullmessage;
 				
-				// getReply always reads the static sock, so the data socket is swapped in briefly
+				// getReply always reads sock, so the data socket is swapped in briefly
 				// to collect the listing, then the control socket is put back.
-				Socket socketBackup = new Socket (sock.AddressFamily, sock.SocketType, sock.ProtocolType);
-				socketBackup = sock;
+				Socket socketBackup = sock;
 				sock = tcpListen;
 				ftpreply = getReply();
 				sock = socketBackup;
+				// getReply stops at a short read or at a line end, so the rest of the listing is
+				// read until the server closes the data connection.
+				byte[] receiveData = new byte[1024];
+				int ret;
+				while ((ret = tcpListen.Receive (receiveData)) > 0)
+					ftpreply.fullmessage += ASCIIEncoding.ASCII.GetString (receiveData, 0, ret);
+				tcpListen.Close();
+				// The completion reply (226) may have come with the opening one; else it is read now.
+				if (sOpening.TrimEnd().IndexOf ("\r\n") == -1)
+					getReply();
 				
 			}
 
@@ -586,6 +601,7 @@ namespace GARNEBEX.Network
 			timerState tm = new timerState();
 			// The first poll runs after 100 ms and then once per timerInt; this thread spins until
 			// the callback clears tm.tmr.
+			tm.sock = sock;
 			Timer tmr = new Timer (timerDelegate, tm, 100, tm.timerInt);
 			tm.tmr = tmr;
 			// The timeout message names only "PASS" for a password command, so the password itself
@@ -600,7 +616,7 @@ namespace GARNEBEX.Network
 		}
 
 		/// <summary>
-		/// Timer callback on a pool thread: polls the shared control socket, reads one reply and
+		/// Timer callback on a pool thread: polls the socket handed in the state, reads one reply and
 		/// stores it in the state, and clears the timer once data has arrived so getReply stops
 		/// waiting.
 		/// </summary>
@@ -619,22 +635,23 @@ namespace GARNEBEX.Network
 			timerState _t = (timerState) state;
 			
 			// After timeOut ticks (30 by default, one per timerInt of 1000 ms, so about 30
-			// seconds) the timer is disposed and cleared before the throw, which lets the waiting
-			// loop in getReply end.
+			// seconds) the timeout is logged and the timer is disposed and cleared, which lets the
+			// waiting loop in getReply end with an empty reply of code 0.
 			if (_t.counter == _t.timeOut)
 			{
+				FTPClientException.WriteLog (0, "operation " + _t.commandtext + " timed out.", "receiveServerReply");
 				_t.tmr.Dispose();
 				_t.tmr = null;
-				throw new FTPClientException(0, "operation " + _t.commandtext + " timed out.", "receiveServerReply");
+				return;
 			}
 			_t.counter++;
 	
-			if (sock.Poll (_t.pollInt, SelectMode.SelectRead))
+			if (_t.sock.Poll (_t.pollInt, SelectMode.SelectRead))
 			{
 				do
 				{
 					receiveData = new byte[524];
-					ret = sock.Receive (receiveData);
+					ret = _t.sock.Receive (receiveData);
 					fullserverMsg += ASCIIEncoding.ASCII.GetString (receiveData , 0, ret);
 					
 				}
@@ -681,8 +698,7 @@ namespace GARNEBEX.Network
 		}
 
 		/// <summary>
-		/// Finalizer clears the shared static socket for every instance and logs the end of the
-		/// run.
+		/// Finalizer clears this instance's socket and logs the end of the run.
 		/// </summary>
 		~FTPClientSocket()
 		{

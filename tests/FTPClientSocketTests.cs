@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -27,6 +28,12 @@ namespace GARNEBEX.Network.Tests
 		public void OpenLogsIn()
 		{
 			Assert.Equal (257, ftp.Client.FTPExecute (eFTP_COMMANDS._pwd, "").servercode);
+			FTPClientSocket second = new FTPClientSocket ("127.0.0.1", "tester", "secret", ftp.Port);
+			second.Open();
+			Assert.Equal (257, second.FTPExecute (eFTP_COMMANDS._pwd, "").servercode);
+			File.Delete ("log.txt");
+			Assert.Throws<FTPClientException> (() => new FTPClientSocket ("127.0.0.1", "tester", "secret", 1).Open());
+			Assert.Contains ("Open()", File.ReadAllText ("log.txt"));
 		}
 
 		[Fact]
@@ -63,6 +70,16 @@ namespace GARNEBEX.Network.Tests
 			string names = ftp.Client.FTPExecute (eFTP_COMMANDS._ls, "").servermessage;
 			Assert.Contains ("one.txt", names);
 			Assert.Contains ("two.txt", names);
+
+			// Lines of 131 bytes put a line end at the 524th byte of the listing.
+			for (int i = 0; i < 5; i++)
+				File.WriteAllText (Remote ("listed/" + new string ('n', 69) + i + ".txt"), "");
+			Assert.Equal (7, new ListEntry (ftp.Client.FTPExecute (eFTP_COMMANDS._list, "").servermessage, "/listed").Count);
+
+			File.Delete ("log.txt");
+			ftp.Client.FTPExecute (eFTP_COMMANDS._list, "/nowhere");
+			Assert.Contains ("Could not execute 'LIST /nowhere", File.ReadAllText ("log.txt"));
+			Assert.Equal (257, ftp.Client.FTPExecute (eFTP_COMMANDS._pwd, "").servercode);
 		}
 
 		[Fact]
@@ -103,13 +120,23 @@ namespace GARNEBEX.Network.Tests
 			ftp.Client.SetCurrentDirectory ("/");
 			ftp.Client.DeleteDirectory ("tree");
 			Assert.False (Directory.Exists (Remote ("tree")));
+
+			File.WriteAllText (Remote ("kept.txt"), "kept");
+			ftp.Client.DeleteDirectory ("absent");
+			Assert.True (File.Exists (Remote ("kept.txt")));
+
+			// A link is neither a file nor a folder to the listing, so RMD keeps refusing.
+			Directory.CreateDirectory (Remote ("linked"));
+			Process.Start ("ln", "-s kept.txt " + Remote ("linked/link")).WaitForExit();
+			ftp.Client.DeleteDirectory ("linked");
+			Assert.True (Directory.Exists (Remote ("linked")));
 		}
 
 		[Fact]
 		public void StorAndPutUploadAFile()
 		{
 			File.WriteAllText (Local ("up.txt"), "uploaded bytes");
-			ftp.Client.FTPExecute (eFTP_COMMANDS._stor, Local ("up.txt") + "§/stored.txt");
+			Assert.Equal (226, ftp.Client.FTPExecute (eFTP_COMMANDS._stor, Local ("up.txt") + "§/stored.txt").servercode);
 			ftp.Client.FTPExecute (eFTP_COMMANDS._put, Local ("up.txt") + "§/put.txt");
 			Assert.Equal ("uploaded bytes", File.ReadAllText (Remote ("stored.txt")));
 			Assert.Equal ("uploaded bytes", File.ReadAllText (Remote ("put.txt")));
@@ -121,6 +148,11 @@ namespace GARNEBEX.Network.Tests
 			File.WriteAllText (Remote ("down.txt"), "downloaded bytes");
 			ftp.Client.FTPExecute (eFTP_COMMANDS._get, "/down.txt§" + Local ("down.txt"));
 			Assert.Equal ("downloaded bytes", File.ReadAllText (Local ("down.txt")));
+
+			File.WriteAllBytes (Remote ("big.bin"), new byte[8 << 20]);
+			ftp.Client.FTPExecute (eFTP_COMMANDS._get, "/big.bin§" + Local ("big.bin"));
+			Assert.Equal (8 << 20, new FileInfo (Local ("big.bin")).Length);
+			Assert.Equal (257, ftp.Client.FTPExecute (eFTP_COMMANDS._pwd, "").servercode);
 		}
 
 		[Fact]

@@ -17,6 +17,7 @@ namespace GARNEBEX.Network.Tests
 		public readonly string Root = Path.Combine (Path.GetTempPath(), "ftproot-" + Guid.NewGuid().ToString("N"));
 		public readonly string Local = Path.Combine (Path.GetTempPath(), "ftplocal-" + Guid.NewGuid().ToString("N"));
 		public readonly FTPClientSocket Client;
+		public readonly int Port;
 		private readonly Process server;
 
 		public FTPServerFixture()
@@ -25,7 +26,7 @@ namespace GARNEBEX.Network.Tests
 			Directory.CreateDirectory (Local);
 			TcpListener probe = new TcpListener (IPAddress.Loopback, 0);
 			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			int port = Port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			server = Process.Start (new ProcessStartInfo ("/usr/bin/python3",
 				"-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -d " + Root + " -u tester -P secret")
