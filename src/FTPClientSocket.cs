@@ -557,11 +557,13 @@ namespace GARNEBEX.Network
 			{
 				 _cmd = "PASV\r\n";
 				sock.Send (ASCIIEncoding.ASCII.GetBytes (_cmd), _cmd.Length, (SocketFlags)0);
+				// Replies with an empty text are skipped; an empty read (a closed connection or a
+				// timeout) ends the wait.
 				do
 				{
 					ftpMsg = getReply();
 				}
-				while ((ftpMsg.message == "") || (ftpMsg.message == null));
+				while (((ftpMsg.message == "") || (ftpMsg.message == null)) && (ftpMsg.fullmessage != ""));
 				
 				// A reply without 227 may be an earlier one still queued, so one more reply is
 				// read before parsing the address.

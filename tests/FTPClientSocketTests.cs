@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GARNEBEX.Network.Tests
@@ -80,6 +83,20 @@ namespace GARNEBEX.Network.Tests
 			ftp.Client.FTPExecute (eFTP_COMMANDS._list, "/nowhere");
 			Assert.Contains ("Could not execute 'LIST /nowhere", File.ReadAllText ("log.txt"));
 			Assert.Equal (257, ftp.Client.FTPExecute (eFTP_COMMANDS._pwd, "").servercode);
+
+			// A server that has closed the connection gives only empty reads.
+			TcpListener closing = new TcpListener (IPAddress.Loopback, 0);
+			closing.Start();
+			FTPClientSocket dropped = new FTPClientSocket ("127.0.0.1", "tester", "secret", ((IPEndPoint)closing.LocalEndpoint).Port);
+			Task opening = Task.Run (() => dropped.Open());
+			Socket peer = closing.AcceptSocket();
+			peer.Shutdown (SocketShutdown.Send);
+			opening.Wait();
+			File.Delete ("log.txt");
+			dropped.FTPExecute (eFTP_COMMANDS._list, "");
+			Assert.Contains ("source: listSocket", File.ReadAllText ("log.txt"));
+			peer.Close();
+			closing.Stop();
 		}
 
 		[Fact]
