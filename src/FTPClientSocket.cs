@@ -306,7 +306,6 @@ namespace GARNEBEX.Network
 				byte[] receiveData;
 				int ret;
 				int rCount = 0;
-				string sMsg = "";
 				FileStream saveFile = new FileStream (sFileDest, FileMode.Create);
 				// The data connection is read until the server closes it.
 				do
