@@ -179,7 +179,7 @@ namespace GARNEBEX.Network
 					Console.WriteLine ("Local IP address is :" + IPAddress.Parse(((IPEndPoint)sock.LocalEndPoint).Address.ToString()) + ", Connected on port " + ((IPEndPoint)sock.LocalEndPoint).Port.ToString());
 					
 					Byte[] bGreeting = System.Text.Encoding.ASCII.GetBytes( "");
-					sock.Send (bGreeting, 0, bGreeting.Length, 0);
+					sock.Send (bGreeting, 0, bGreeting.Length, SocketFlags.None);
 
 					if (sock.Connected)
 					{
@@ -236,14 +236,14 @@ namespace GARNEBEX.Network
 				Socket tcpSender = listSocket();
 				
 				stFTP_COMMAND_DEFINITION ftpsend = FTPCommandList.FTPcommand (eFTP_COMMANDS._type, "I");
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (ftpsend.commandtext), ftpsend.commandtext.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (ftpsend.commandtext), ftpsend.commandtext.Length, SocketFlags.None);
 				serverMessage ftpreply = getReply();
 					
 				if (ftpreply.code != ftpsend.retcode[0])
 					throw new FTPClientException (ftpreply.code, ftpreply.message);
 				
 				// stcd must already hold the STOR command, set by the caller before SendFile.
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, SocketFlags.None);
 				ftpreply = getReply();
 					
 				if (!evalRetCode (ftpreply.code))
@@ -255,7 +255,7 @@ namespace GARNEBEX.Network
 				do
 				{
 					read = oFS.Read (readBuf, 0, 1024);
-					tcpSender.Send (readBuf, read, 0);
+					tcpSender.Send (readBuf, read, SocketFlags.None);
 					Console.Write ('.');
 				}
 				while (read == readBuf.Length);			
@@ -291,13 +291,13 @@ namespace GARNEBEX.Network
 				Socket tcpReceiver = listSocket();
 	
 				stFTP_COMMAND_DEFINITION ftpsend = FTPCommandList.FTPcommand (eFTP_COMMANDS._type, "I");
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (ftpsend.commandtext), ftpsend.commandtext.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (ftpsend.commandtext), ftpsend.commandtext.Length, SocketFlags.None);
 				serverMessage ftpreply = getReply();
 					
 				if (ftpreply.code != ftpsend.retcode[0])
 					throw new FTPClientException (ftpreply.code, ftpreply.message);
 				
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, SocketFlags.None);
 				ftpreply = getReply();
 					
 				if (!evalRetCode (ftpreply.code))
@@ -311,7 +311,7 @@ namespace GARNEBEX.Network
 				do
 				{
 					receiveData = new byte[1024];
-					ret = tcpReceiver.Receive (receiveData, receiveData.Length, 0);
+					ret = tcpReceiver.Receive (receiveData, receiveData.Length, SocketFlags.None);
 					rCount += ret;
 					saveFile.Write (receiveData, 0, ret); 
 				} 
@@ -475,7 +475,7 @@ namespace GARNEBEX.Network
 						break;
 
 					default:
-						sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, (SocketFlags)0);
+						sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, SocketFlags.None);
 						serverMessage ftpreply = getReply();
 					
 						stcd.servercode = ftpreply.code;
@@ -497,7 +497,7 @@ namespace GARNEBEX.Network
 			{
 				Socket tcpListen = listSocket();
 
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (stcd.commandtext), stcd.commandtext.Length, SocketFlags.None);
 				ftpreply = getReply();
 					// 150 Opening Ascii Mode
 				if (!evalRetCode (ftpreply.code))
@@ -555,7 +555,7 @@ namespace GARNEBEX.Network
 			try
 			{
 				 _cmd = "PASV\r\n";
-				sock.Send (ASCIIEncoding.ASCII.GetBytes (_cmd), _cmd.Length, (SocketFlags)0);
+				sock.Send (ASCIIEncoding.ASCII.GetBytes (_cmd), _cmd.Length, SocketFlags.None);
 				// Replies with an empty text are skipped; an empty read (a closed connection or a
 				// timeout) ends the wait.
 				do
