@@ -76,7 +76,7 @@ namespace GARNEBEX.Network
 		public int timerInt = 1000;
 		public FTPClientSocket.serverMessage reply;
 		public Socket sock;
-		public bool exraRun = false;
+		public bool replyRead = false;
 	}
 
 
@@ -676,10 +676,10 @@ namespace GARNEBEX.Network
 						Console.WriteLine (((ftpServerMessage.fullmessage == "")?"--- Directory is empty.":ftpServerMessage.fullmessage));
 					}			
 
-				_t.exraRun = true;
+				_t.replyRead = true;
 			}
 			_t.reply = ftpServerMessage;
-			if (_t.exraRun)
+			if (_t.replyRead)
 			{
 				_t.tmr.Dispose();
 				_t.tmr = null;
