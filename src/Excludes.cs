@@ -12,11 +12,9 @@ namespace GARNEBEX.Network
 
 		public Excludes (string excludes)
 		{
-			Exclude ex;
 			foreach (string x in excludes.Split(';'))
 			{
-				ex = new Exclude(x);
-				Add (ex);
+				Add (new Exclude(x));
 			}
 		}
 

@@ -175,8 +175,8 @@ namespace GARNEBEX.Network
 				if (sock.Connected)
 				{
 					
-					Console.WriteLine ("Connected to " + IPAddress.Parse (((IPEndPoint)sock.RemoteEndPoint).Address.ToString()) + ", port " + ((IPEndPoint)sock.RemoteEndPoint).Port.ToString() );
-					Console.WriteLine ("Local IP address is :" + IPAddress.Parse(((IPEndPoint)sock.LocalEndPoint).Address.ToString()) + ", Connected on port " + ((IPEndPoint)sock.LocalEndPoint).Port.ToString());
+					Console.WriteLine ("Connected to " + ((IPEndPoint)sock.RemoteEndPoint).Address + ", port " + ((IPEndPoint)sock.RemoteEndPoint).Port);
+					Console.WriteLine ("Local IP address is :" + ((IPEndPoint)sock.LocalEndPoint).Address + ", Connected on port " + ((IPEndPoint)sock.LocalEndPoint).Port);
 					
 					Byte[] bGreeting = System.Text.Encoding.ASCII.GetBytes( "");
 					sock.Send (bGreeting, 0, bGreeting.Length, SocketFlags.None);
@@ -305,14 +305,12 @@ namespace GARNEBEX.Network
 
 				byte[] receiveData;
 				int ret;
-				int rCount = 0;
 				FileStream saveFile = new FileStream (sFileDest, FileMode.Create);
 				// The data connection is read until the server closes it.
 				do
 				{
 					receiveData = new byte[1024];
 					ret = tcpReceiver.Receive (receiveData, receiveData.Length, SocketFlags.None);
-					rCount += ret;
 					saveFile.Write (receiveData, 0, ret); 
 				} 
 				while (ret > 0);

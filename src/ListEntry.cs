@@ -25,13 +25,9 @@ namespace GARNEBEX.Network
 
 		private void ParseStringArrayForUnix(string[] l_arrFiles)
 		{
-			string l_strDirString = "";
-
 			string[] strSplitLine = null;
-			foreach (object l_byLine in l_arrFiles)
+			foreach (string l_strDirString in l_arrFiles)
 			{
-				l_strDirString = (string)l_byLine;
-
 				if (l_strDirString != "")
 				{               
 					strSplitLine = SplitStringForUnix(l_strDirString);
@@ -48,7 +44,6 @@ namespace GARNEBEX.Network
 
 		private void GetFileInfoForUnix(string[] arrFields)
 		{
-			string strTemp = "";
 			string strFileName="", strFilePath="";
 			string strFileCreateDate="", strFileOwner="", strFileGroup="";
 			long lngFileSize=0;
@@ -59,10 +54,8 @@ namespace GARNEBEX.Network
 
 			// Fields are read by position: 0 permissions, 2 owner, 3 group, 4 size, 5 to 7 date, 8
 			// name. The link count at position 1 is ignored.
-			foreach (object objTemp in arrFields)
+			foreach (string strTemp in arrFields)
 			{
-				strTemp = (string)objTemp;
-
 				if (!string.IsNullOrEmpty(strTemp))
 				{
 					switch (iTabNum)
@@ -164,7 +157,6 @@ namespace GARNEBEX.Network
 			dtFormat.ShortTimePattern="HH:mm";
 			dtFormat.ShortDatePattern="yyyy MMM d";
 			dtFormat.FullDateTimePattern="yyyy MMM d HH:mm";
-			IFormatProvider fp = dtFormat;
 			string strFullDate = strFileCreateDate;
 			// Recent entries show a time instead of a year, as in "Dec 23 10:15", so the current
 			// year is prepended before parsing, and a date that lands in the future belongs to
@@ -173,7 +165,7 @@ namespace GARNEBEX.Network
 				strFullDate = DateTime.Now.Year.ToString() + " " + strFileCreateDate;
 			// Date fields that do not fit these patterns leave FileDate at DateTime.MinValue.
 			DateTime mod;
-			DateTime.TryParse(strFullDate, fp, DateTimeStyles.AllowWhiteSpaces, out mod);
+			DateTime.TryParse(strFullDate, dtFormat, DateTimeStyles.AllowWhiteSpaces, out mod);
 			if (strFileCreateDate.IndexOf(':') >= 0 && mod > DateTime.Now.AddDays(1))
 				mod = mod.AddYears(-1);
 			li.FileDate		= mod;
