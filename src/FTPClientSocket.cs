@@ -254,7 +254,7 @@ namespace GARNEBEX.Network
 				int read;
 				do
 				{
-					read = oFS.Read (readBuf, 0, 1024);
+					read = oFS.Read (readBuf, 0, readBuf.Length);
 					tcpSender.Send (readBuf, read, SocketFlags.None);
 					Console.Write ('.');
 				}
@@ -601,8 +601,7 @@ namespace GARNEBEX.Network
 			// The first poll runs after 100 ms and then once per timerInt; this thread spins until
 			// the callback clears tm.tmr.
 			tm.sock = sock;
-			Timer tmr = new Timer (timerDelegate, tm, 100, tm.timerInt);
-			tm.tmr = tmr;
+			tm.tmr = new Timer (timerDelegate, tm, 100, tm.timerInt);
 			// The timeout message names only "PASS" for a password command, so the password itself
 			// never reaches the log.
 			tm.commandtext = (stcd.commandtext != null && stcd.commandtext.StartsWith("PASS", StringComparison.OrdinalIgnoreCase)) ? "PASS" : stcd.commandtext;
