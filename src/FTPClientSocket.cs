@@ -397,7 +397,7 @@ namespace GARNEBEX.Network
 					string[] lDirs = System.IO.Directory.GetDirectories (sLocalDirectory);
 					foreach (string sDir in lDirs)
 					{
-						System.IO.FileInfo di = new System.IO.FileInfo(sDir);
+						System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(sDir);
 						// Excluded local subfolders are skipped, and the same flags carry into
 						// each recursion.
 						if (m_xclude == null || !m_xclude.Contains(di.Name))

@@ -176,7 +176,7 @@ namespace GARNEBEX.Network
 			this.Add(li);
 		} // end GetFileInfoForUnix
     
-		private string[] SplitStringForUnix(string s1Line)
+		private string[] SplitStringForUnix(string sLine)
 		{
 			// Always nine slots; unused slots stay null.
 			string[] arrFields = new String[9];
@@ -184,7 +184,7 @@ namespace GARNEBEX.Network
 			// skipped before the name field.
 			char[] arrSeparators = new char[] { ' ', '\0' };
 			int l_iTabNum = 0; 
-			string[] arrTemp = s1Line.Split(arrSeparators);
+			string[] arrTemp = sLine.Split(arrSeparators);
 			for (int i=0; i<arrTemp.Length; i++) 
 			{  
 				// Once eight fields are filled, every remaining token, empty ones included, is
