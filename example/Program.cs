@@ -1,5 +1,4 @@
 using System;
-using GARNEBEX.Network;
 
 namespace GARNEBEX.Network.Example
 {
